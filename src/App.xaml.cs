@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Quavelin;
+
+public partial class App : Application
+{
+}
