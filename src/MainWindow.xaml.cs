@@ -69,8 +69,8 @@ public partial class MainWindow : Window
     private static bool EhPermitido(string url) =>
         Uri.TryCreate(url, UriKind.Absolute, out var u)
         && (u.Scheme == "about" || u.Scheme == "data" || u.Scheme == "blob"
-            || u.Host.EndsWith("accounts.google.com") || u.Host.EndsWith("mercadopago.com.br") || u.Host.EndsWith("mercadopago.com")
-            || u.Host.EndsWith("mercadolivre.com") || u.Host.EndsWith("hotmart.com"));
+            || ("." + u.Host).EndsWith(".accounts.google.com") || ("." + u.Host).EndsWith(".mercadopago.com.br") || ("." + u.Host).EndsWith(".mercadopago.com")
+            || ("." + u.Host).EndsWith(".mercadolivre.com") || ("." + u.Host).EndsWith(".hotmart.com"));
 
     private static void AbrirFora(string url)
     {
