@@ -64,7 +64,7 @@ public partial class MainWindow : Window
     }
 
     private static bool EhDoSite(string url) =>
-        Uri.TryCreate(url, UriKind.Absolute, out var u) && (u.Host == Host || u.Host.EndsWith(".quavelin.example"));
+        Uri.TryCreate(url, UriKind.Absolute, out var u) && (u.Host == Host || u.Host.EndsWith("." + Host));
 
     private static bool EhPermitido(string url) =>
         Uri.TryCreate(url, UriKind.Absolute, out var u)
