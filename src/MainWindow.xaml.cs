@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Web.WebView2.Core;
 
@@ -18,7 +19,7 @@ public partial class MainWindow : Window
         Loaded += async (_, _) => await IniciarAsync();
     }
 
-    private async System.Threading.Tasks.Task IniciarAsync()
+    private async Task IniciarAsync()
     {
         try
         {
