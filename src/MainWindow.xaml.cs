@@ -65,13 +65,17 @@ public partial class MainWindow : Window
     }
 
     private static bool EhDoSite(string url) =>
-        Uri.TryCreate(url, UriKind.Absolute, out var u) && (u.Host == Host || u.Host.EndsWith("." + Host));
+        Uri.TryCreate(url, UriKind.Absolute, out var u) && EhDoDominio(u.Host, Host);
 
     private static bool EhPermitido(string url) =>
         Uri.TryCreate(url, UriKind.Absolute, out var u)
         && (u.Scheme == "about" || u.Scheme == "data" || u.Scheme == "blob"
-            || ("." + u.Host).EndsWith(".accounts.google.com") || ("." + u.Host).EndsWith(".mercadopago.com.br") || ("." + u.Host).EndsWith(".mercadopago.com")
-            || ("." + u.Host).EndsWith(".mercadolivre.com") || ("." + u.Host).EndsWith(".hotmart.com"));
+            || EhDoDominio(u.Host, "accounts.google.com") || EhDoDominio(u.Host, "mercadopago.com.br") || EhDoDominio(u.Host, "mercadopago.com")
+            || EhDoDominio(u.Host, "mercadolivre.com") || EhDoDominio(u.Host, "hotmart.com"));
+
+    // The host is the domain itself or one of its subdomains.
+    private static bool EhDoDominio(string host, string dominio) =>
+        host == dominio || host.EndsWith("." + dominio);
 
     private static void AbrirFora(string url)
     {
